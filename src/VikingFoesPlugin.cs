@@ -79,7 +79,7 @@ namespace VikingFoes
         private void OnDestroy()
         {
             // Removes only the patches registered under ModGuid.
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(ModGuid);
         }
     }
 }
