@@ -1,10 +1,8 @@
 using BepInEx;
 using BepInEx.Bootstrap;
-using BepInEx.Configuration;
 using HarmonyLib;
 using VikingFoes.Configuration;
 using VikingFoes.Integration;
-using VikingFoes.Patches;
 using VikingFoes.Registries;
 
 namespace VikingFoes

@@ -6,7 +6,6 @@ using BepInEx.Bootstrap;
 using HarmonyLib;
 using Jotunn.Managers;
 using UnityEngine;
-using VikingFoes.Configuration;
 using VikingFoes.Core;
 using VikingFoes.Registries;
 using VikingLib.Combat;

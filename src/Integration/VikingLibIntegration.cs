@@ -1,4 +1,3 @@
-using System;
 using VikingFoes.Core;
 using VikingFoes.Registries;
 using VikingLib.Combat;

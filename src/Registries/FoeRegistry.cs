@@ -1,4 +1,3 @@
-using BepInEx.Configuration;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
